@@ -9,7 +9,7 @@ using System.Collections.Generic;
 using System.Data.OracleClient;
 using System.Drawing;
 using System.Windows.Forms;
-using MIBERA.Workflow.Configuration;
+using ESKA.Workflow.Configuration;
 
 namespace WFLHTMLCONVERTOR
 {
@@ -32,7 +32,7 @@ namespace WFLHTMLCONVERTOR
         protected override void OnStart(string[] args)
         {
             
-            if (MiberaMailMsg.EnableSendMsg)
+            if (EskaMailMsg.EnableSendMsg)
             {
                 timer1.Enabled = true;
                 FileSystemWatcher watcher = new FileSystemWatcher();

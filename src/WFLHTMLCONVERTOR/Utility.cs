@@ -4,7 +4,7 @@ using System.Configuration;
 using System.Data;
 using System.Security.Cryptography;
 using System.Globalization;
-using MIBERA.Workflow.Configuration;
+using ESKA.Workflow.Configuration;
 
 namespace WFLHTMLCONVERTOR
 {

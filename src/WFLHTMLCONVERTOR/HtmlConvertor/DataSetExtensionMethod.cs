@@ -1,6 +1,6 @@
 using System;
 using System.Data;
-using MIBERA.Workflow.Configuration;
+using ESKA.Workflow.Configuration;
 using System.Data.OracleClient;
 
 namespace WFLHTMLCONVERTOR
@@ -50,7 +50,7 @@ namespace WFLHTMLCONVERTOR
 
         public static void Load(this DataSet ds)
         {
-            using (OracleConnection connect = new OracleConnection(MIBERA.Workflow.Configuration.DatabaseConfig.WorkflowDBConnectionString))
+            using (OracleConnection connect = new OracleConnection(ESKA.Workflow.Configuration.DatabaseConfig.WorkflowDBConnectionString))
             using (OracleCommand cmd = new OracleCommand("DBPKG_USERSIDE.DBP_GET_NOTIFICATIONS", connect))
             {
                 cmd.CommandType = CommandType.StoredProcedure;
@@ -71,7 +71,7 @@ namespace WFLHTMLCONVERTOR
         public static void WriteError(string notificationID, int nIs_send)
         {
             using (OracleConnection connect = new OracleConnection(
-                    MIBERA.Workflow.Configuration.DatabaseConfig.WorkflowDBConnectionString))
+                    ESKA.Workflow.Configuration.DatabaseConfig.WorkflowDBConnectionString))
             using (OracleCommand cmd = new OracleCommand("DBPKG_USERSIDE.DBP_UPDATE_NOTIFICATIONERROR",
                 connect))
             {

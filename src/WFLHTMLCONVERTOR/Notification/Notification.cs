@@ -1,8 +1,6 @@
 using System;
-using BLL;
-using MIBERA.Workflow.Forms;
 using System.Drawing.Imaging;
-using MIBERA.Workflow.Configuration;
+using ESKA.Workflow.Configuration;
 using System.Data.OracleClient;
 using System.Transactions;
 
