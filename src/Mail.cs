@@ -127,7 +127,7 @@ namespace WFLHTMLCONVERTOR
 
                 oSmtpClient.DeliveryMethod = System.Net.Mail.SmtpDeliveryMethod.Network;
 
-                oSmtpClient.UseDefaultCredentials = true;
+                oSmtpClient.Credentials = CredentialCache.DefaultNetworkCredentials;
 
                 Attachment oApproveActionAttachment;
                 Attachment oRejectActionAttachment;
@@ -143,8 +143,8 @@ namespace WFLHTMLCONVERTOR
                 string formImage = "";
                 HTMLConvertor.vLogProgress("  before  checking the  image  \n");
                 HTMLConvertor.vLogProgress("  ####");
-                HTMLConvertor.vLogProgress(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + @"\" + oNotification.ImagePath.Split('#')[0] + ".png");
-                if (!File.Exists(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + @"\" + oNotification.ImagePath.Split('#')[0] + ".png"))
+                HTMLConvertor.vLogProgress(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + oNotification.ImagePath.Split('#')[0] + ".png");
+                if (!File.Exists(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + oNotification.ImagePath.Split('#')[0] + ".png"))
                 {
                     HTMLConvertor.vLogProgress("       the image does not exist  \n");
                     bool isSELRETOR = Convert.ToBoolean(ConfigurationManager.AppSettings["ISRAK"].ToString());
@@ -167,7 +167,7 @@ namespace WFLHTMLCONVERTOR
                 }
 
 
-                Attachment imagePath = new Attachment(@"" + ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + @"\" + oNotification.ImagePath.Split('#')[0] + @"Crop.png");
+                Attachment imagePath = new Attachment(@"" + ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + oNotification.ImagePath.Split('#')[0] + @"Crop.png");
                 imagePath.ContentDisposition.Inline = true;
                 imagePath.ContentId = "1";
 
@@ -443,6 +443,7 @@ namespace WFLHTMLCONVERTOR
             {
                 StreamReader stOut = new StreamReader(webResponse.GetResponseStream());
                 string s = stOut.ReadToEnd();
+                webResponse.Close();
                 if (!string.IsNullOrEmpty(s) && s.Split(',').Length == 3)
                 {
                     bIsListen = Convert.ToBoolean(s.Split(',')[0]);
@@ -485,7 +486,7 @@ namespace WFLHTMLCONVERTOR
                     }
                 }
 
-                string sFileUrl = ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\HTMLFILES\\" + formName + "_Email.html";
+                string sFileUrl = ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/HTMLFILES/" + formName + "_Email.html";
                 HTMLConvertor.vLogProgress("Time Before Write File All Text : " + DateTime.Now.ToString());
                 formContent = formContent.Replace("id=\"divNavigation\"", "id=\"divNavigation\" style=\" display:none\"");
                 formContent = formContent.Replace("<div id=\"dvPrintArea\" style=\"margin-top:30px;\"> ", "<div id=\"dvPrintArea\" style='width:auto !important;' > ");
@@ -493,14 +494,14 @@ namespace WFLHTMLCONVERTOR
 
                 File.WriteAllText(sFileUrl, formContent, Encoding.UTF8);
                 HTMLConvertor.vLogProgress("Time After Write File All Text : " + DateTime.Now.ToString());
-                string sImageUrl = ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\" + formName + ".png";
+                string sImageUrl = ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + formName + ".png";
                 using (var tempProc = new Process())
                 {
                     tempProc.StartInfo.UseShellExecute = false;
 
-                    tempProc.StartInfo.FileName = Path.GetDirectoryName(ESKA.Workflow.Configuration.DesignerConfig.WFCompilerPath) + @"\IECapt.exe";
+                    tempProc.StartInfo.FileName = Path.GetDirectoryName(ESKA.Workflow.Configuration.DesignerConfig.WFCompilerPath) + "/IECapt.exe";
 
-                    HTMLConvertor.vLogProgress(Path.GetDirectoryName(ESKA.Workflow.Configuration.DesignerConfig.WFCompilerPath) + @"\IECapt.exe");
+                    HTMLConvertor.vLogProgress(Path.GetDirectoryName(ESKA.Workflow.Configuration.DesignerConfig.WFCompilerPath) + "/IECapt.exe");
                     HTMLConvertor.vLogProgress("  URL= " + ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsVirtualPath + "/" + formName + "_Email.html");
                     HTMLConvertor.vLogProgress(" imagePath  =  " + sImageUrl);
                     tempProc.StartInfo.Arguments = "--url=" + ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsVirtualPath.Replace("https://intranet.portal.example/", "http://localhost/") + @"/HTMLFILES/" + formName + "_Email.html --out=" + sImageUrl;
@@ -522,12 +523,12 @@ namespace WFLHTMLCONVERTOR
                         System.Drawing.Image.FromFile(sImageUrl) as System.Drawing.Bitmap;
                     System.Drawing.Bitmap img = new System.Drawing.Bitmap(src);
                     img = ImageTrim(img);
-                    img.Save(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\" + formName + "Crop.png",
+                    img.Save(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + formName + "Crop.png",
                         System.Drawing.Imaging.ImageFormat.Png);
                     src.Dispose();
                     img.Dispose();
                 }
-                File.Delete(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\" + formName + ".png");
+                File.Delete(ESKA.Workflow.Configuration.WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + formName + ".png");
                 File.Delete(sFileUrl);
             }
         }
@@ -567,6 +568,7 @@ namespace WFLHTMLCONVERTOR
                 {
                     StreamReader stOut = new StreamReader(webResponse.GetResponseStream());
                     string s = stOut.ReadToEnd();
+                    webResponse.Close();
 
                     return s;
                 }

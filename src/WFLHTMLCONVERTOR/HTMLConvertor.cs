@@ -70,7 +70,7 @@ namespace WFLHTMLCONVERTOR
                         {
                             vLogProgress(" get notificatons ");
                             NotificationQueue.Send(item);
-                            oList.Add(WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\" + item.ImagePath.Split('#')[0] + "Crop.png"); sb.Append(item.ID);
+                            oList.Add(WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + item.ImagePath.Split('#')[0] + "Crop.png"); sb.Append(item.ID);
                             lstNotification.Dequeue(item.ID);
                         }
                         catch (Exception ex)
@@ -122,7 +122,7 @@ namespace WFLHTMLCONVERTOR
                 {
                 vLogProgress(" open ie capture");
                 process.StartInfo.UseShellExecute = false;
-                    process.StartInfo.FileName = Path.GetDirectoryName(DesignerConfig.WFCompilerPath) + "\\IECapt.exe";
+                    process.StartInfo.FileName = Path.GetDirectoryName(DesignerConfig.WFCompilerPath) + "/IECapt.exe";
                     process.StartInfo.Arguments = "--url=\"" + url + "\" --out=\"" + imagePath + "\"";
                     process.Start();
                     process.WaitForExit();//to give the process the time to create the image
@@ -145,7 +145,7 @@ namespace WFLHTMLCONVERTOR
             {
                 vLogProgress(" file found");
                 string url = "http://localhost/Workflow/web/UserForms/HTMLFILES/" + e.Name;
-                string imagePath =WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "\\" + Path.GetFileNameWithoutExtension(e.Name).ToLower().Replace("_email", "") + ".png";
+                string imagePath =WebsiteConfig.WorkflowHtmlFormsPhysicalPath + "/" + Path.GetFileNameWithoutExtension(e.Name).ToLower().Replace("_email", "") + ".png";
                 vLogProgress(url  + "   " + imagePath + "\n" );
                 CreateImage(url, imagePath);
             }
