@@ -10,6 +10,10 @@ pg_ctlcluster 15 main start 2>/dev/null || true
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'wfl'\"" | grep -q 1 ||
     su postgres -c "psql -q -c \"CREATE ROLE wfl LOGIN PASSWORD 'wfl'\" -c 'CREATE DATABASE wfl OWNER wfl'"
 PGPASSWORD=wfl PGOPTIONS='-c client_min_messages=warning' psql -q -h localhost -U wfl wfl -f stubs/schema.sql
-mkdir -p /srv/wfl/forms/HTMLFILES /srv/wfl/mail
+mkdir -p /srv/wfl/forms/HTMLFILES /srv/wfl/mail/cur /srv/wfl/mail/new /srv/wfl/mail/tmp
 ln -sfn "$PWD" /srv/wfl/app
 dotnet build -v q -nologo
+pgrep -f 'aiosmtpd -n' >/dev/null ||
+    setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox /srv/wfl/mail >/srv/wfl/smtp.log 2>&1 &
+pgrep -f 'Website.exe' >/dev/null || setsid mono stubs/Website/bin/Debug/net48/Website.exe >/srv/wfl/website.log 2>&1 &
+sleep 2

@@ -1,7 +1,9 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using System.Xml.Linq;
 using ESKA.Workflow.Configuration;
@@ -68,6 +70,18 @@ namespace WFLHTMLCONVERTOR.Tests
         }
 
         public static int IsSend(int id) { return (int)Sql("SELECT is_send FROM notifications WHERE id = " + id); }
+
+        /// <summary>waits for the mail sent to that address in the mail stand-in's Maildir and answers its parts: headers, decoded content</summary>
+        public static List<KeyValuePair<string, byte[]>> Mail(string to)
+        {
+            string file = null;
+            Assert.True(WaitFor(() => (file = Directory.GetFiles("/srv/wfl/mail/new").FirstOrDefault(f => File.ReadAllText(f).Contains("\nTo: " + to + "\n"))) != null));
+            string raw = File.ReadAllText(file).Replace("\r\n", "\n");
+            string boundary = Regex.Match(raw, "boundary=(\\S+)").Groups[1].Value;
+            return raw.Split(new[] { "--" + boundary }, StringSplitOptions.None).Skip(1)
+                .Select(part => part.Split(new[] { "\n\n" }, 2, StringSplitOptions.None)).Where(part => part.Length == 2)
+                .Select(part => new KeyValuePair<string, byte[]>(part[0], Convert.FromBase64String(part[1].Trim()))).ToList();
+        }
 
         public static bool WaitFor(Func<bool> condition, int seconds = 60)
         {
