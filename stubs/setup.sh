@@ -15,5 +15,6 @@ ln -sfn "$PWD" /srv/wfl/app
 dotnet build -v q -nologo
 pgrep -f 'aiosmtpd -n' >/dev/null ||
     setsid /usr/bin/python3 -m aiosmtpd -n -l 127.0.0.1:2525 -c aiosmtpd.handlers.Mailbox /srv/wfl/mail >/srv/wfl/smtp.log 2>&1 &
-pgrep -f 'Website.exe' >/dev/null || setsid mono stubs/Website/bin/Debug/net48/Website.exe >/srv/wfl/website.log 2>&1 &
-sleep 2
+pkill -f 'Website.exe' || true
+setsid mono stubs/Website/bin/Debug/net48/Website.exe >/srv/wfl/website.log 2>&1 &
+for i in $(seq 30); do curl -s -o /dev/null http://localhost/Workflow/web/ && break; sleep 1; done
