@@ -4,7 +4,7 @@
 set -e
 cd "$(dirname "$0")/.."
 if ! command -v mono-service >/dev/null || ! command -v chromium >/dev/null || ! /usr/bin/python3 -c 'import aiosmtpd' 2>/dev/null; then
-    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete chromium python3-aiosmtpd
+    apt-get update && DEBIAN_FRONTEND=noninteractive apt-get install -y mono-complete chromium python3-aiosmtpd postgresql
 fi
 pg_ctlcluster 15 main start 2>/dev/null || true
 su postgres -c "psql -tAc \"SELECT 1 FROM pg_roles WHERE rolname = 'wfl'\"" | grep -q 1 ||
