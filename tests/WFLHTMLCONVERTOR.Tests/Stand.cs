@@ -16,6 +16,7 @@ namespace WFLHTMLCONVERTOR.Tests
 {
     /// <summary>
     /// the service run by mono-service from a copy of the build, with some settings changed, until disposed
+    /// (not in the test's app domain: there Mono's System.Web, once HttpUtility is called, hides the appSettings)
     /// </summary>
     sealed class Service : IDisposable
     {
