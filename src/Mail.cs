@@ -42,6 +42,7 @@ namespace WFLHTMLCONVERTOR
             drnotification["BodyTemplate"] = (int)BodyTemplate;
 
             drnotification["IS_SEND"] = 0;
+            drnotification["CREATION_DATE"] = DateTime.Now;
 
             dsNotification.Tables[0].Rows.Add(drnotification);
         }
@@ -229,7 +230,7 @@ namespace WFLHTMLCONVERTOR
                                     formImage += "<table style=\"font-family: arial; font-size: 9pt;\" border=\"0\" cellspacing=\"3\" cellpadding=\"0\"> <tbody> <tr> ";
 
                                     formImage += " <td style='padding: 7px 8px 5px; border: 1px solid rgb(77, 175, 76); border-image: none; font-weight: bold; text-decoration: none; background-color: rgb(90, 185, 91);'>";
-                                    formImage = formImage + " <a style='color: rgb(255, 255, 255); text-decoration: none;'  href='" + string.Format(ESKA.Workflow.Configuration.EskaMailMsg.DummyPageVPathExternal, "action=" + sActions[0] + "&AT=Approve&CD=" + oNotification.CreationDate + "&WFID=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.WorkflowID)) + "&ACTIVITY=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.ActivityName)) + "&DOCID=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.DocumentID.ToString())) + "&AUTUSER=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.UserName))) + "'><img style='margin-right: 4px;' src='cid:" + oApproveActionAttachment.ContentId + "' border='0'>" + sActions[0] + " </a>";
+                                    formImage = formImage + " <a style='color: rgb(255, 255, 255); text-decoration: none;'  href='" + string.Format(ESKA.Workflow.Configuration.EskaMailMsg.DummyPageVPathExternal, "action=approve&AT=" + sActions[0] + "&CD=" + oNotification.CreationDate + "&WFID=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.WorkflowID)) + "&ACTIVITY=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.ActivityName)) + "&DOCID=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.DocumentID.ToString())) + "&AUTUSER=" + HttpUtility.UrlEncode(Eska.Enterprise.Core.Utilities.CRYPTO.Encrypt(oNotification.UserName))) + "'><img style='margin-right: 4px;' src='cid:" + oApproveActionAttachment.ContentId + "' border='0'>" + sActions[0] + " </a>";
                                     formImage += " </td>";
                                 }
                                 formImage += "<td width='10'>";
@@ -409,6 +410,7 @@ namespace WFLHTMLCONVERTOR
             tabNotification.Columns.Add("UserName", System.Type.GetType("System.String"));
             tabNotification.Columns.Add("BodyTemplate", System.Type.GetType("System.Int32"));
             tabNotification.Columns.Add("IS_SEND", System.Type.GetType("System.Int32"));
+            tabNotification.Columns.Add("CREATION_DATE", System.Type.GetType("System.DateTime"));
             dsNotification.Tables.Add(tabNotification);
         }
 

@@ -1,15 +1,16 @@
 using System;
+using System.Configuration;
 using System.Security.Cryptography;
 using System.Text;
 
 namespace Eska.Enterprise.Core.Utilities
 {
     /// <summary>
-    /// encrypts the values carried by the mail's action links (AES, Base64 out)
+    /// encrypts the values carried by the mail's action links (AES keyed by the CryptoPassPhrase setting, Base64 out)
     /// </summary>
     public static class CRYPTO
     {
-        private const string sPassPhrase = "Eska.Workflow.Notifications";
+        private static string sPassPhrase { get { return ConfigurationManager.AppSettings["CryptoPassPhrase"]; } }
 
         public static string Encrypt(string sPlainText)
         {

@@ -16,6 +16,7 @@ namespace WFLHTMLCONVERTOR
     public class HTMLConvertor : ServiceBase
     {
         private System.Timers.Timer timer1;
+        private FileSystemWatcher watcher;
         private System.ComponentModel.IContainer components = null;
 
         #region oObjectLock
@@ -35,7 +36,7 @@ namespace WFLHTMLCONVERTOR
             if (EskaMailMsg.EnableSendMsg)
             {
                 timer1.Enabled = true;
-                FileSystemWatcher watcher = new FileSystemWatcher();
+                watcher = new FileSystemWatcher();
                 watcher.Path = WatcherConfig.WorkflowFormsLocation;
                 
                 watcher.Filter = "*.html";

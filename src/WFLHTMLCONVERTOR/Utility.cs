@@ -64,6 +64,8 @@ namespace WFLHTMLCONVERTOR
                     }
                 }
 
+                    if (StartTime == DateTime.MinValue || endTime == DateTime.MinValue)
+                        return string.Empty;
                     return "<br/><SPAN style=\"font-family:arial; font-size:12px; COLOR: #ff8c00; FONT-WEIGHT: bold\">"
                         + "Business days count  = " + BusinessDaysUntil(StartTime, endTime).ToString() + " </p>" 
                         + "";

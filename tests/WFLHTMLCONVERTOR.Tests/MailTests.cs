@@ -106,20 +106,24 @@ namespace WFLHTMLCONVERTOR.Tests
             Assert.Contains("<img src='cid:1' style='max-width:500px' />" + EskaMailMsg.CompanyName, html);
             Assert.Contains("Sent at : ", html);
             Assert.Contains(">Approve </a>", html);
+            Assert.Contains("action=approve&AT=Approve&CD=", html);
             Assert.EndsWith("</td></tr></table>", html);
         }
 
         [Fact]
         public void BusinessDayCountIsInTheMail()
         {
-            string to = Guid.NewGuid() + "@example.com";
-            Stand.Sql("INSERT INTO task_date_controls VALUES (7, 'txtStartDate', '07/12/2026'), (7, 'txtEndDate', '18/12/2026'), (7, 'txtAmount', '12500')");
+            string to = Guid.NewGuid() + "@example.com", toOpenEnded = "o" + Guid.NewGuid() + "@example.com";
+            Stand.Sql("INSERT INTO task_date_controls VALUES (7, 'txtStartDate', '07/12/2026'), (7, 'txtEndDate', '18/12/2026'), (7, 'txtAmount', '12500'), (8, 'txtStartDate', '07/12/2026')");
             Stand.Queue(to, 1, "John^Review the contract^");
+            Stand.Queue(toOpenEnded, 1, "John^Review the contract^", documentID: 8);
             using (new Service("ISRAK", "true"))
             {
                 Stand.Mail(to);
+                Stand.Mail(toOpenEnded);
             }
             Assert.Contains("Business days count  = 9 ", Html(to));
+            Assert.DoesNotContain("Business days count", Html(toOpenEnded));
         }
 
         [Fact]
