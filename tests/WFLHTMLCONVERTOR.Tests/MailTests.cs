@@ -114,7 +114,7 @@ namespace WFLHTMLCONVERTOR.Tests
         public void BusinessDayCountIsInTheMail()
         {
             string to = Guid.NewGuid() + "@example.com", toOpenEnded = "o" + Guid.NewGuid() + "@example.com";
-            Stand.Sql("INSERT INTO task_date_controls VALUES (7, 'txtStartDate', '07/12/2026'), (7, 'txtEndDate', '18/12/2026'), (7, 'txtAmount', '12500'), (8, 'txtStartDate', '07/12/2026')");
+            Stand.Sql("INSERT INTO task_date_controls VALUES (7, 'txtStartDate', '07/12/2026'), (7, 'txtEndDate', '18/12/2026'), (7, 'txtAmount', '12500'), (8, 'txtStartDate', '07/12/2026'), (8, 'txtEndDate', '')");
             Stand.Queue(to, 1, "John^Review the contract^");
             Stand.Queue(toOpenEnded, 1, "John^Review the contract^", documentID: 8);
             using (new Service("ISRAK", "true"))
