@@ -48,14 +48,15 @@ namespace WFLHTMLCONVERTOR
                     DataTable dt = dsConstants.Tables[0];
                     for (int i= 0; i < cnt; i++)
                     { 
-                        if (dt.Rows[i]["CONTROL_ID"].ToString()==System.Configuration.ConfigurationManager.AppSettings["StartDateControl"].ToString() && dt.Rows[i]["CONTROL_VALUE"].ToString() != "")
+                        if (dt.Rows[i]["CONTROL_VALUE"].ToString() == "") continue;
+                        if (dt.Rows[i]["CONTROL_ID"].ToString()==System.Configuration.ConfigurationManager.AppSettings["StartDateControl"].ToString())
                     {
                         String strstartTime = dt.Rows[i]["CONTROL_VALUE"].ToString();
                         string[] ls = strstartTime.Split('/');
                         StartTime = new DateTime(Convert.ToInt32(ls[2]), Convert.ToInt32(ls[1]), Convert.ToInt32(ls[0]));
 
                     }
-                    if (dt.Rows[i]["CONTROL_ID"].ToString()==System.Configuration.ConfigurationManager.AppSettings["EndDateControl"].ToString() && dt.Rows[i]["CONTROL_VALUE"].ToString() != "")
+                    if (dt.Rows[i]["CONTROL_ID"].ToString()==System.Configuration.ConfigurationManager.AppSettings["EndDateControl"].ToString())
                     {
                         String strendTime = dt.Rows[i]["CONTROL_VALUE"].ToString();
                         string[] ls = strendTime.Split('/');
